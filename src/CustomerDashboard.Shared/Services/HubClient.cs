@@ -1,6 +1,7 @@
 using CustomerDashboard.Shared.Services.Interfaces;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using System.Text.Json;
 using CustomerDashboard.Domain.Events;
 using CustomerDashboard.Domain.Models;

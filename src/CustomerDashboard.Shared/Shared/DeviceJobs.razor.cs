@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
 using System;
 using System.Timers;
+using Timer = System.Timers.Timer;
 
 namespace CustomerDashboard.Shared.Shared
 {

@@ -1,4 +1,3 @@
-using CustomerDashboard.Domain.Util;
 using CustomerDashboard.Shared.Services.Interfaces;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
