@@ -24,8 +24,9 @@ public class JobTests
     private static IRenderedComponent<DevicePage> OpenDevice(TestApp app, string id, string? navigation = null, string? notification = null) =>
         app.Context.Render<DevicePage>(p => p.Add(x => x.Id, id).Add(x => x.Navigation, navigation).Add(x => x.Notification, notification));
 
-    private static void Click(IRenderedComponent<IComponent> cut, string text) =>
-        cut.FindAll("button, a").First(x => x.TextContent.Trim() == text).Click();
+    // Inside the renderer's dispatcher, so that no background render comes between the find and the event.
+    private static Task Click(IRenderedComponent<IComponent> cut, string text) =>
+        cut.InvokeAsync(() => cut.FindAll("button, a").First(x => x.TextContent.Trim() == text).Click());
 
     [Fact]
     public async Task Job01_sign_in_returns_to_the_saved_page_and_the_ticket_survives_a_restart()
@@ -102,23 +103,25 @@ public class JobTests
         var toasts = app.Get<IToastService>().Toasts;
         var page = OpenDevice(app, "PM3-0002");
 
-        void Rename(string name)
+        async Task Rename(string name)
         {
-            page.WaitForElement(".edit-title", Wait).Click();
-            page.Find("#deviceName").Change(name);
-            page.Find(".modal-footer .btn-primary").Click();
+            page.WaitForElement(".edit-title", Wait);
+            await page.InvokeAsync(() => page.Find(".edit-title").Click());
+            page.WaitForElement("#deviceName", Wait);
+            await page.InvokeAsync(() => page.Find("#deviceName").Change(name));
+            await page.InvokeAsync(() => page.Find(".modal-footer .btn-primary").Click());
         }
 
-        Rename("Back room PM3");
+        await Rename("Back room PM3");
         page.WaitForAssertion(() => Assert.Equal("Back room PM3", app.Store.Devices.Single(x => x.SerialNumber == "PM3-0002").Name), Wait);
         page.WaitForAssertion(() => Assert.Equal("Device successfully updated.", toasts.Last().Message), Wait);
         Assert.Empty(page.FindAll(".modal"));
 
-        Rename(" ");
+        await Rename(" ");
         page.WaitForAssertion(() => Assert.Equal("Device name can not be empty.", toasts.Last().Message), Wait);
 
         ((ConnectivityService)app.Get<IConnectivityService>()).OnStatusChanged(false);
-        Rename("Offline name");
+        await Rename("Offline name");
         page.WaitForAssertion(() => Assert.Equal("The app is offline.", toasts.Last().Message), Wait);
         Assert.Equal(ToastLevel.Warning, toasts.Last().Level);
         Assert.Equal("Back room PM3", app.Store.Devices.Single(x => x.SerialNumber == "PM3-0002").Name);
@@ -135,11 +138,11 @@ public class JobTests
         Assert.Contains("Spindle temperature too high", page.FindAll("li")[0].TextContent);
         Assert.Contains("fw-bolder", page.FindAll("li")[0].InnerHtml);
 
-        Click(page, "Acknowledge");
+        await Click(page, "Acknowledge");
         page.WaitForAssertion(() => Assert.True(alerts.Single(x => x.Id == "A-2").Acknowledged), Wait);
         page.WaitForAssertion(() => Assert.Contains("Alerts(2)", page.Find("nav.fixed-bottom").TextContent), Wait);
 
-        Click(page, "Acknowledge all");
+        await Click(page, "Acknowledge all");
         page.WaitForAssertion(() => Assert.All(alerts, x => Assert.True(x.Acknowledged)), Wait);
         page.WaitForAssertion(() => Assert.DoesNotContain("Alerts(", page.Find("nav.fixed-bottom").TextContent), Wait);
     }
@@ -153,13 +156,13 @@ public class JobTests
         var page = OpenDevice(app, "PM7-0001", "contact");
         page.WaitForAssertion(() => Assert.Contains("Service Hub Central Europe", page.Markup), Wait);
 
-        Click(page, "Send");
+        await Click(page, "Send");
         page.WaitForAssertion(() => Assert.Equal("Subject and message can not be empty.", toasts.Last().Message), Wait);
         Assert.Empty(app.Store.Messages);
 
-        page.Find("#subject").Change("Spindle noise");
-        page.Find("#message").Change("The spindle is loud.");
-        Click(page, "Send");
+        await page.InvokeAsync(() => page.Find("#subject").Change("Spindle noise"));
+        await page.InvokeAsync(() => page.Find("#message").Change("The spindle is loud."));
+        await Click(page, "Send");
         page.WaitForAssertion(() => Assert.Equal("Message sent.", toasts.Last().Message), Wait);
         var message = Assert.Single(app.Store.Messages);
         Assert.Equal(("PM7-0001", "Spindle noise"), (message.DeviceId, message.Subject));
@@ -227,16 +230,16 @@ public class JobTests
         await app.SignInAsync();
         var page = app.Context.Render<Profile>();
         page.WaitForAssertion(() => Assert.Contains("Anna Keller", page.Markup), Wait);
-        page.Find("#pushNotificationsSwitch").Change(true);
+        await page.InvokeAsync(() => page.Find("#pushNotificationsSwitch").Change(true));
         var again = app.Context.Render<Profile>();
         again.WaitForAssertion(() => Assert.True(again.Find("#pushNotificationsSwitch").HasAttribute("checked")), Wait);
 
-        Click(page, "Edit Profile");
+        await Click(page, "Edit Profile");
         Assert.Equal(app.ApiUri + "profile", app.Uri);
 
         var signedOut = false;
         app.Get<IUserService>().OnSignOut += _ => signedOut = true;
-        Click(page, "Sign out");
+        await Click(page, "Sign out");
         page.WaitForAssertion(() => Assert.Equal(app.ApiUri + "logout", app.Uri), Wait);
         Assert.True(signedOut);
         Assert.Null(await app.Get<IStorageService>().GetAuthTicketAsync());
