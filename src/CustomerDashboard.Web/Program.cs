@@ -1,3 +1,4 @@
+// The app's start, standing for the phone app's host, which does not build here: it creates the real services and components.
 using CustomerDashboard.Shared.Services;
 using CustomerDashboard.Shared.Services.Interfaces;
 using CustomerDashboard.Web;

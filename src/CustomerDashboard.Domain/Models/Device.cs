@@ -19,6 +19,4 @@ public class Device
     public string? ServiceHub { get; set; }
 
     public object? Properties { get; set; }
-
-    public override string ToString() => $"{SerialNumber},{Type},{Name}";
 }

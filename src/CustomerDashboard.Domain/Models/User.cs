@@ -11,6 +11,4 @@ public class User
     public string? FirstName { get; set; }
 
     public string? LastName { get; set; }
-
-    public override string ToString() => $"{Id},{CustomerId}";
 }
