@@ -104,5 +104,6 @@ public sealed class TestApp : IAsyncDisposable
     {
         await Context.DisposeAsync();
         await api.DisposeAsync();
+        Directory.Delete(Storage, true);
     }
 }
