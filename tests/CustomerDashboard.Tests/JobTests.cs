@@ -46,6 +46,7 @@ public class JobTests
         app.Get<NavigationManager>().NavigateTo($"/redirect?code={await app.GetCodeAsync("lab@dental-lab.example")}");
         var page = app.Context.Render<SignInRedirect>();
         page.WaitForAssertion(() => Assert.Equal("http://localhost/device/PM7-0001", app.Uri), Wait);
+        Assert.True(app.Get<Bunit.TestDoubles.BunitNavigationManager>().History.First().Options.ForceLoad);
         Assert.Equal("Anna", authenticated?.FirstName);
 
         app.NewContext();

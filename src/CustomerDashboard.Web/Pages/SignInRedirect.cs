@@ -43,7 +43,7 @@ public class SignInRedirect : ComponentBase
         {
             var target = StorageService.GetItem("redirect") ?? "/";
             StorageService.RemoveFile("redirect");
-            Navigation.NavigateTo(target);
+            Navigation.NavigateTo(target, true);
             return;
         }
 
