@@ -154,7 +154,12 @@ public class ToastServiceTests
         service.Remove("no such toast");
         Assert.Equal(3, changes);
 
-        await Task.Delay(600);
+        var waited = 0;
+        while (changes < 4 && waited++ < 40)
+        {
+            await Task.Delay(100);
+        }
+
         Assert.Equal("Careful", Assert.Single(service.Toasts).Message);
         Assert.Equal(4, changes);
     }
