@@ -1,4 +1,5 @@
 using System.Globalization;
+using CustomerDashboard.Shared.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -11,6 +12,8 @@ namespace CustomerDashboard.Web;
 public class App : ComponentBase
 {
     private static readonly IComponentRenderMode RenderMode = new InteractiveServerRenderMode(prerender: false);
+
+    [CascadingParameter] private HttpContext? HttpContext { get; set; }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -32,9 +35,10 @@ public class App : ComponentBase
         builder.CloseElement();
         builder.OpenElement(6, "body");
         builder.OpenComponent<Routes>(7);
+        builder.AddAttribute(8, nameof(Routes.Browser), (string?)HttpContext?.Items[StorageService.BrowserKey]);
         builder.AddComponentRenderMode(RenderMode);
         builder.CloseComponent();
-        builder.AddMarkupContent(8, """
+        builder.AddMarkupContent(9, """
             <script src="lib/bootstrap/js/bootstrap.bundle.min.js"></script>
             <script src="_framework/blazor.web.js"></script>
             """);

@@ -1,6 +1,5 @@
 // The app's start, standing for the phone app's host, which does not build here: it creates the real services and components.
 using CustomerDashboard.Shared.Services;
-using CustomerDashboard.Shared.Services.Interfaces;
 using CustomerDashboard.Web;
 using Microsoft.AspNetCore.Localization;
 using Microsoft.Extensions.FileProviders;
@@ -12,6 +11,20 @@ builder.Services.AddRazorComponents().AddInteractiveServerComponents();
 
 var app = builder.Build();
 
+// Each browser keeps its sign-in and settings in its own storage folder, named by this cookie.
+app.Use(async (context, next) =>
+{
+    var browser = context.Request.Cookies[StorageService.BrowserKey];
+    if (!Guid.TryParse(browser, out _))
+    {
+        browser = Guid.NewGuid().ToString();
+        context.Response.Cookies.Append(StorageService.BrowserKey, browser, new CookieOptions { HttpOnly = true, MaxAge = TimeSpan.FromDays(365) });
+    }
+
+    context.Items[StorageService.BrowserKey] = browser;
+    await next();
+});
+
 // The seven cultures that LanguageSelector offers, starting from the stored one.
 var cultures = new[] { "en-US", "fr-FR", "de-DE", "it-IT", "es-ES", "pl-PL", "pt-BR" };
 var localization = new RequestLocalizationOptions()
@@ -20,7 +33,9 @@ var localization = new RequestLocalizationOptions()
     .AddSupportedUICultures(cultures);
 localization.RequestCultureProviders.Insert(0, new CustomRequestCultureProvider(async context =>
 {
-    var culture = await context.RequestServices.GetRequiredService<IStorageService>().GetCultureAsync();
+    var storage = context.RequestServices.GetRequiredService<StorageService>();
+    storage.UseBrowser(context.Request.Cookies[StorageService.BrowserKey]);
+    var culture = await storage.GetCultureAsync();
     return string.IsNullOrWhiteSpace(culture) ? null : new ProviderCultureResult(culture);
 }));
 app.UseRequestLocalization(localization);

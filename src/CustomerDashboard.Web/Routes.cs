@@ -1,3 +1,4 @@
+using CustomerDashboard.Shared.Services;
 using CustomerDashboard.Shared.Shared;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -8,6 +9,15 @@ namespace CustomerDashboard.Web;
 
 public class Routes : ComponentBase
 {
+    [Inject] private StorageService StorageService { get; set; } = null!;
+
+    /// <summary>
+    /// The browser's id, which the app's start hands in, so that each browser keeps its own sign-in.
+    /// </summary>
+    [Parameter] public string? Browser { get; set; }
+
+    protected override void OnInitialized() => StorageService.UseBrowser(Browser);
+
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<Router>(0);

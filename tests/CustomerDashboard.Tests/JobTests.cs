@@ -52,6 +52,9 @@ public class JobTests
         app.NewContext();
         Assert.True(await app.Get<IUserService>().IsUserAuthenticatedAsync());
         Assert.Equal("Keller", (await app.Get<IUserService>().GetUserAsync())?.LastName);
+
+        app.NewContext().Render<Routes>(p => p.Add(x => x.Browser, Guid.NewGuid().ToString()));
+        Assert.False(await app.Get<IUserService>().IsUserAuthenticatedAsync());
     }
 
     [Fact]
@@ -179,8 +182,14 @@ public class JobTests
         var jobs = page.FindComponent<DeviceJobs>().FindAll("li");
         Assert.Contains("#faca30", jobs[0].GetAttribute("style"));
         Assert.Contains("40%", jobs[0].TextContent);
+        Assert.Matches(@"-00:(29|30) h", jobs[0].TextContent);
         Assert.Contains("no_disc", jobs[2].TextContent);
         Assert.Contains("text-bg-danger text-light", jobs[4].InnerHtml);
+
+        app.Context.Render<CustomerDashboard.Web.Pages.Index>();
+        await app.Context.DisposeComponentsAsync();
+        Assert.Null(app.Get<IDeviceService>().DeviceUpdated);
+        Assert.Null(app.Get<IDeviceService>().NewDataReceived);
     }
 
     [Fact]
@@ -199,6 +208,10 @@ public class JobTests
     {
         await using var app = await TestApp.StartAsync();
         await app.SignInAsync();
+        app.NewContext();
+        await app.Get<IDeviceService>().RefreshDeviceAsync("P710-0003");
+        Assert.Equal("P710-0003", Assert.Single(app.Get<IDeviceService>().Devices!).SerialNumber);
+
         var page = OpenDevice(app, "P710-0003");
         page.WaitForAssertion(() => Assert.Contains("Alerts(1)", page.Find("nav.fixed-bottom").TextContent), Wait);
         await Task.Delay(1000);
@@ -286,6 +299,7 @@ public class JobTests
     public async Task Job13_version_shows_the_long_version_after_ten_clicks_and_debug_to_internal_users(string email, bool debug)
     {
         await using var app = await TestApp.StartAsync();
+        Assert.Matches(@"^v\d+\.\d+$", app.Context.Render<SoftwareVersion>().Find("span").TextContent);
         await app.SignInAsync(email);
         var version = app.Context.Render<SoftwareVersion>();
         version.WaitForAssertion(() => Assert.Matches(@"^v\d+\.\d+$", version.Find("span").TextContent), Wait);

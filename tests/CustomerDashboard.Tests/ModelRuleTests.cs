@@ -21,6 +21,7 @@ public class DeviceViewModelTests
     [InlineData(DeviceType.ProgramatA40T40, "ERROR_SPINDLE", 1, Status.Error)]
     [InlineData(DeviceType.ProgramMill757, "ERROR_SPINDLE", 61, Status.Offline)]
     [InlineData(DeviceType.Programat, "PROCESSID_BURNPROG", 1, Status.Custom)]
+    [InlineData(DeviceType.Programat, null, 1, Status.Online)]
     public void Status_follows_activity_and_machine_state(DeviceType type, string? state, int minutesAgo, Status expected)
     {
         Assert.Equal(expected, Device(type, "P710", state, minutesAgo).Status);
@@ -51,9 +52,10 @@ public class DeviceViewModelTests
     [Theory]
     [InlineData(DeviceType.Programat, "ep5010", "EP 5010 G2")]
     [InlineData(DeviceType.Programat, "P999", "P999")]
+    [InlineData(DeviceType.Programat, null, null)]
     [InlineData(DeviceType.ProgramatA40T40, null, "PrograMill One")]
     [InlineData(DeviceType.ProgramMill557, null, "PrograMill PM5")]
-    public void Type_name_is_the_display_name_without_a_name(DeviceType type, string? model, string expected)
+    public void Type_name_is_the_display_name_without_a_name(DeviceType type, string? model, string? expected)
     {
         var device = Device(type, model);
         Assert.Equal(expected, device.TypeName);

@@ -65,7 +65,7 @@ public class DeviceViewModel : Domain.Models.Device
             return Type switch
             {
 
-                DeviceType.Programat => Model.ToUpperInvariant() switch
+                DeviceType.Programat => Model?.ToUpperInvariant() switch
                 {
                     "P710" => "P710 G2",
                     "P510" => "P510 G2",
@@ -91,7 +91,7 @@ public class DeviceViewModel : Domain.Models.Device
         if (Type == DeviceType.Programat)
         {
             //Preprocess Programat status
-            MachineState = PreprocessProgramatStatus(MachineState);
+            MachineState = PreprocessProgramatStatus(MachineState ?? string.Empty);
 
             //If a status was not recognised, use the last statis received if any
             if (MachineState == "UNKNOWN")

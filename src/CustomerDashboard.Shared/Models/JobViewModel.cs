@@ -113,8 +113,8 @@ public class JobView : Domain.Models.Job
         get
         {
             DateTime? estimatedEndTime = null;
-            if (EndTime.HasValue)
-                estimatedEndTime = EndTime.Value.ToLocalTime().AddMilliseconds(RemainingTime.TotalMilliseconds);
+            if (StartTime.HasValue)
+                estimatedEndTime = StartTime.Value.ToLocalTime().AddSeconds(ElapsedTime ?? 0).AddMilliseconds(RemainingTime.TotalMilliseconds);
 
             return estimatedEndTime;
         }

@@ -169,7 +169,7 @@ public class DeviceService : IDeviceService
         var device = await apiClient.GetAsync<DeviceViewModel>($"api/devices/{id}");
         if (device == null) return;
 
-        deviceCache![id] = device;
+        (deviceCache ??= new ConcurrentDictionary<string, DeviceViewModel>())[id] = device;
         logger.LogDebug("Device updated {device}, last alert: {alert}", device, device?.Alerts?.OrderByDescending(x => x.Timestamp).FirstOrDefault());
         DeviceUpdated?.Invoke(device);
         NewDataReceived?.Invoke();

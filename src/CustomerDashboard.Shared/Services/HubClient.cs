@@ -61,7 +61,7 @@ public class HubClient: IHubClient
         if (user == null) return;
 
         hubConnection = new HubConnectionBuilder()
-            .WithUrl($"{apiUrl.TrimEnd('/')}/notificationHub?customerId={user.CustomerId}&email={user.Email}", 
+            .WithUrl($"{apiUrl.TrimEnd('/')}/notificationHub?customerId={user.CustomerId}&email={Uri.EscapeDataString(user.Email)}", 
                 options =>
                 {
                 })

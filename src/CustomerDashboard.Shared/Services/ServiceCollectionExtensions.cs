@@ -19,7 +19,8 @@ public static class ServiceCollectionExtensions
         services.Configure<AuthOptions>(configuration.GetSection("Auth"));
         services.AddHttpClient<ApiClient>();
         services.AddScoped<IApiClient>(sp => sp.GetRequiredService<ApiClient>());
-        services.AddScoped<IStorageService, StorageService>();
+        services.AddScoped<StorageService>();
+        services.AddScoped<IStorageService>(sp => sp.GetRequiredService<StorageService>());
         services.AddScoped<IUserService, UserService>();
         services.AddScoped<IConnectivityService, ConnectivityService>();
         services.AddScoped<IAppInsightsService, AppInsightsService>();

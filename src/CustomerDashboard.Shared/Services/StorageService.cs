@@ -7,21 +7,34 @@ using Microsoft.Extensions.Logging;
 namespace CustomerDashboard.Shared.Services;
 
 /// <summary>
-/// Keeps the app's items as files in the folder that Storage:Path names.
+/// Keeps the app's items as files in the folder that Storage:Path names, one folder for each browser.
 /// </summary>
 public class StorageService : IStorageService
 {
     public const string AuthTicketKey = "auth_ticket";
     public const string CultureKey = "culture";
+    public const string BrowserKey = "browser";
 
     private readonly ILogger<StorageService> logger;
-    private readonly string path;
+    private string path;
 
     public StorageService(ILogger<StorageService> logger, IConfiguration configuration)
     {
         this.logger = logger;
         path = configuration.GetSection("Storage:Path").Value ?? "storage";
         Directory.CreateDirectory(path);
+    }
+
+    /// <summary>
+    /// Keeps the items of the browser with this id, which the start gives each browser, in its own folder.
+    /// </summary>
+    public void UseBrowser(string? browser)
+    {
+        if (Guid.TryParse(browser, out var id))
+        {
+            path = Path.Combine(path, id.ToString());
+            Directory.CreateDirectory(path);
+        }
     }
 
     public async Task<AuthTicket?> GetAuthTicketAsync()

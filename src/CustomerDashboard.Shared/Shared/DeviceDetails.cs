@@ -15,7 +15,7 @@ namespace CustomerDashboard.Shared.Shared
     using CustomerDashboard.Domain.Models;
     using Services.Interfaces;
 
-    public class DeviceDetails : ComponentBase
+    public class DeviceDetails : ComponentBase, IDisposable
     {
         private List<Job> deviceJobs = new List<Job>();
         private List<ToolStatistics> devToolStatistics = new List<ToolStatistics>();
@@ -23,6 +23,8 @@ namespace CustomerDashboard.Shared.Shared
         private ModalForm modal;
         private string deviceName;
         private string baseUrl;
+        private Action<DeviceViewModel> onDeviceUpdated;
+        private Action onNewDataReceived;
 
         [Inject]
         private IStorageService StorageService { get; set; }
@@ -329,13 +331,13 @@ namespace CustomerDashboard.Shared.Shared
                 return;
             }
 
-            DeviceService.DeviceUpdated += async (viewModel) =>
+            DeviceService.DeviceUpdated += onDeviceUpdated = async (viewModel) =>
             {
                 await GetModelsAsync();
                 Logger.LogDebug("Device models refreshed {device}", model);
             };
 
-            DeviceService.NewDataReceived += async () => await GetModelsAsync();
+            DeviceService.NewDataReceived += onNewDataReceived = async () => await GetModelsAsync();
 
             await GetModelsAsync();
             if (model != null)
@@ -383,6 +385,12 @@ namespace CustomerDashboard.Shared.Shared
             await DeviceService.SaveAsync(model);
             await AppInsightsService.TrackEventAsync("save-device-name",
                 new Dictionary<string, object>() {{"device", model.SerialNumber}, {"name", model.Name}});
+        }
+
+        public void Dispose()
+        {
+            DeviceService.DeviceUpdated -= onDeviceUpdated;
+            DeviceService.NewDataReceived -= onNewDataReceived;
         }
 
         private async Task RecordBackClickAsync()

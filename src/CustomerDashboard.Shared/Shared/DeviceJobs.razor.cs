@@ -12,13 +12,15 @@ using Timer = System.Timers.Timer;
 
 namespace CustomerDashboard.Shared.Shared
 {
-    public class DeviceJobs : ComponentBase
+    public class DeviceJobs : ComponentBase, IDisposable
     {
         [Inject] private IDeviceService DeviceService { get; set; }
         [Inject] private IStringLocalizer<SharedTranslation> Loc { get; set; }
         [Parameter] public List<Job> Jobs { get; set; }
         [Parameter] public string DeviceId { get; set; }
         private Random rnd = new Random();
+        private Timer timer;
+        private Action<DeviceViewModel> onDeviceUpdated;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -161,7 +163,7 @@ namespace CustomerDashboard.Shared.Shared
 
         protected override void OnInitialized()
         {
-            var timer = new Timer(10000);
+            timer = new Timer(10000);
             timer.AutoReset = true;
             timer.Elapsed += async (sender, args) =>
             {
@@ -172,13 +174,19 @@ namespace CustomerDashboard.Shared.Shared
             };
             timer.Start();
 
-            DeviceService.DeviceUpdated += async model =>
+            DeviceService.DeviceUpdated += onDeviceUpdated = async model =>
             {
                 if (string.Equals(model.SerialNumber, DeviceId,
                         System.StringComparison.InvariantCultureIgnoreCase) == false) return;
 
                 await InvokeAsync(() => { base.StateHasChanged(); });
             };
+        }
+
+        public void Dispose()
+        {
+            timer?.Dispose();
+            DeviceService.DeviceUpdated -= onDeviceUpdated;
         }
 
         private string GetToolImage(Job job) => job.DiskMaterialType ?? "";

@@ -2,17 +2,19 @@ using CustomerDashboard.Shared.Models;
 using CustomerDashboard.Shared.Services.Interfaces;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace CustomerDashboard.Shared.Shared
 {
-    public class DeviceList : ComponentBase
+    public class DeviceList : ComponentBase, IDisposable
     {
         [Inject]
         private IDeviceService DeviceService { get; set; }
 
         private List<DeviceViewModel> devices;
+        private Action onNewDataReceived;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -52,7 +54,7 @@ namespace CustomerDashboard.Shared.Shared
         {
             devices = DeviceService.Devices;
 
-            DeviceService.NewDataReceived += async () =>
+            DeviceService.NewDataReceived += onNewDataReceived = async () =>
             {
                 await InvokeAsync(() =>
                 {
@@ -63,5 +65,7 @@ namespace CustomerDashboard.Shared.Shared
 
             base.OnInitialized();
         }
+
+        public void Dispose() => DeviceService.NewDataReceived -= onNewDataReceived;
     }
 }

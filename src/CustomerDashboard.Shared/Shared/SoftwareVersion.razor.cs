@@ -32,7 +32,7 @@ public partial class SoftwareVersion : ComponentBase
     protected override async Task OnInitializedAsync()
     {
         var user = await UserService.GetUserAsync();
-        internalUser = user.Email.EndsWith("talmevia.com") || user.Email.EndsWith("selvonex.com");
+        internalUser = user != null && (user.Email.EndsWith("talmevia.com") || user.Email.EndsWith("selvonex.com"));
 
         versionLong = $"v{Assembly.GetExecutingAssembly().GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion}";
         version = string.Join('.', versionLong.Split('.').Take(2));
