@@ -57,7 +57,7 @@ public class HubClient: IHubClient
         if (hubConnection != null && hubConnection.State != HubConnectionState.Disconnected) return;
         
         logger.LogDebug("********************** Start hub client*************************");
-        if (user == null!) user = (await userService.GetUserAsync())!;
+        if (user == null) user = (await userService.GetUserAsync())!;
         if (user == null) return;
 
         hubConnection = new HubConnectionBuilder()

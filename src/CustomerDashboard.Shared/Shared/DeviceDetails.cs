@@ -129,7 +129,7 @@ namespace CustomerDashboard.Shared.Shared
             builder.AddAttribute(17, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this,
                 new Func<MouseEventArgs, Task>(_ => AppInsightsService.TrackEventAsync("device-back", null))));
             builder.AddMarkupContent(18, "<i class=\"fa-light fa-arrow-left me-1\"></i>");
-            builder.AddContent(19, (string)Loc["Back"]);
+            builder.AddContent(19, Loc["Back"]);
             builder.CloseElement();
             builder.CloseElement();
             builder.CloseElement();
@@ -222,7 +222,7 @@ namespace CustomerDashboard.Shared.Shared
             builder.AddAttribute(67, "href", baseUrl);
             builder.AddMarkupContent(68, "<i class=\"fa-light fa-circle-info fa-2xl d-block m-3\"></i>\n                            ");
             builder.OpenElement(69, "small");
-            builder.AddContent(70, (string)Loc["Details"]);
+            builder.AddContent(70, Loc["Details"]);
             builder.CloseElement();
             builder.CloseElement();
             builder.CloseElement();
@@ -240,7 +240,7 @@ namespace CustomerDashboard.Shared.Shared
                 builder.AddMarkupContent(78, "\n\n                                ");
                 builder.OpenElement(79, "small");
                 builder.AddAttribute(80, "class", AlertCss());
-                builder.AddContent(81, (string)Loc["Alerts"]);
+                builder.AddContent(81, Loc["Alerts"]);
                 if (model.UnacknowledgedAlertsCount > 0)
                 {
                     builder.AddContent(82, $"({model.UnacknowledgedAlertsCount})");
@@ -257,7 +257,7 @@ namespace CustomerDashboard.Shared.Shared
             builder.AddAttribute(87, "href", baseUrl + "/contact");
             builder.AddMarkupContent(88, "<i class=\"fa-light fa-address-card fa-2xl d-block m-3\"></i>\n                            ");
             builder.OpenElement(89, "small");
-            builder.AddContent(90, (string)Loc["Contact"]);
+            builder.AddContent(90, Loc["Contact"]);
             builder.CloseElement();
             builder.CloseElement();
             builder.CloseElement();
@@ -271,7 +271,7 @@ namespace CustomerDashboard.Shared.Shared
                 builder.AddAttribute(95, "href", baseUrl + "/jobs");
                 builder.AddMarkupContent(96, "<i class=\"fa-light fa-list-ul fa-2xl d-block m-3\"></i>\n                                ");
                 builder.OpenElement(97, "small");
-                builder.AddContent(98, (string)Loc["Jobs"]);
+                builder.AddContent(98, Loc["Jobs"]);
                 if (deviceJobs.Count > 0)
                 {
                     builder.AddContent(99, $"({deviceJobs.Count})");
@@ -290,7 +290,7 @@ namespace CustomerDashboard.Shared.Shared
                 builder.AddAttribute(104, "href", baseUrl + "/tools");
                 builder.AddMarkupContent(105, "<i class=\"fa-light fa-screwdriver-wrench fa-2xl d-block m-3\"></i>\n                                ");
                 builder.OpenElement(106, "small");
-                builder.AddContent(107, (string)Loc["Tools"]);
+                builder.AddContent(107, Loc["Tools"]);
                 builder.CloseElement();
                 builder.CloseElement();
                 builder.CloseElement();
@@ -306,7 +306,7 @@ namespace CustomerDashboard.Shared.Shared
             builder.AddAttribute(113, "class", "form-group");
             builder.OpenElement(114, "label");
             builder.AddAttribute(115, "for", "deviceName");
-            builder.AddContent(116, (string)Loc["Device name"]);
+            builder.AddContent(116, Loc["Device name"]);
             builder.CloseElement();
             builder.AddMarkupContent(117, "\n            ");
             builder.OpenElement(118, "input");

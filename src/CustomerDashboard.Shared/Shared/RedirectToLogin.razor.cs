@@ -30,7 +30,7 @@ public partial class RedirectToLogin : ComponentBase
         builder.AddAttribute(5, "class", "d-grid gap-2 col-6 mx-auto");
         builder.OpenElement(6, "button");
         builder.AddAttribute(7, "class", "btn btn-primary btn-rounded");
-        builder.AddAttribute(8, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, LoginInAsync));
+        builder.AddAttribute(8, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, SignInAsync));
         builder.AddMarkupContent(9, "<i class=\"fa-light fa-user-circle\"></i> ");
         builder.AddContent(10, Loc["Sign In"].Value);
         builder.CloseElement();
@@ -38,7 +38,7 @@ public partial class RedirectToLogin : ComponentBase
         builder.CloseElement();
     }
 
-    private async Task LoginInAsync()
+    private async Task SignInAsync()
     {
         spinner = true;
         await UserService.SignInAsync();
