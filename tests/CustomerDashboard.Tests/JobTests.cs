@@ -15,7 +15,7 @@ using Toast = CustomerDashboard.Shared.Shared.Toast;
 namespace CustomerDashboard.Tests;
 
 /// <summary>
-/// One test a job of DESIGN.md, through the app's components and services against the stand-in.
+/// One test a job of the app, through the app's components and services against the stand-in.
 /// </summary>
 public class JobTests
 {
@@ -29,7 +29,7 @@ public class JobTests
         cut.InvokeAsync(() => cut.FindAll("button, a").First(x => x.TextContent.Trim() == text).Click());
 
     [Fact]
-    public async Task Job01_sign_in_returns_to_the_saved_page_and_the_ticket_survives_a_restart()
+    public async Task Sign_in_returns_to_the_saved_page_and_the_ticket_survives_a_restart()
     {
         await using var app = await TestApp.StartAsync();
         app.Get<IDeviceService>();
@@ -58,7 +58,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job02_device_list_shows_a_card_per_device_once_signed_in()
+    public async Task Device_list_shows_a_card_per_device_once_signed_in()
     {
         await using var app = await TestApp.StartAsync();
         app.Context.Render<CustomerDashboard.Web.Pages.Index>();
@@ -75,7 +75,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job02_no_devices_shows_NoDevices()
+    public async Task No_devices_shows_NoDevices()
     {
         await using var app = await TestApp.StartAsync();
         app.Store.Devices.Clear();
@@ -85,7 +85,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job03_device_page_shows_the_device_and_an_unknown_one_goes_back()
+    public async Task Device_page_shows_the_device_and_an_unknown_one_goes_back()
     {
         await using var app = await TestApp.StartAsync();
         await app.SignInAsync();
@@ -100,7 +100,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job04_rename_saves_the_name_and_warns_when_empty_or_offline()
+    public async Task Rename_saves_the_name_and_warns_when_empty_or_offline()
     {
         await using var app = await TestApp.StartAsync();
         await app.SignInAsync();
@@ -132,7 +132,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job05_alerts_open_the_notification_and_acknowledge_one_and_all()
+    public async Task Alerts_open_the_notification_and_acknowledge_one_and_all()
     {
         await using var app = await TestApp.StartAsync();
         await app.SignInAsync();
@@ -152,7 +152,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job06_contact_shows_the_service_hub_and_sends_the_form()
+    public async Task Contact_shows_the_service_hub_and_sends_the_form()
     {
         await using var app = await TestApp.StartAsync();
         await app.SignInAsync();
@@ -173,7 +173,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job07_jobs_show_the_queue_with_colours_progress_and_no_disc()
+    public async Task Jobs_show_the_queue_with_colours_progress_and_no_disc()
     {
         await using var app = await TestApp.StartAsync();
         await app.SignInAsync();
@@ -193,7 +193,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job08_tools_show_the_tool_statistics()
+    public async Task Tools_show_the_tool_statistics()
     {
         await using var app = await TestApp.StartAsync();
         await app.SignInAsync();
@@ -204,7 +204,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job09_an_alert_from_the_hub_updates_the_open_page()
+    public async Task An_alert_from_the_hub_updates_the_open_page()
     {
         await using var app = await TestApp.StartAsync();
         await app.SignInAsync();
@@ -221,7 +221,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job10_a_ticket_due_for_renewal_is_renewed_before_the_call()
+    public async Task A_ticket_due_for_renewal_is_renewed_before_the_call()
     {
         await using var app = await TestApp.StartAsync();
         await app.SignInAsync();
@@ -238,7 +238,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job11_profile_keeps_the_switch_edits_and_signs_out()
+    public async Task Profile_keeps_the_switch_edits_and_signs_out()
     {
         await using var app = await TestApp.StartAsync();
         await app.SignInAsync();
@@ -261,7 +261,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job12_language_is_stored_sent_as_locale_and_translated()
+    public async Task Language_is_stored_sent_as_locale_and_translated()
     {
         await using var app = await TestApp.StartAsync();
         var locales = new List<string>();
@@ -281,7 +281,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job12_every_culture_has_every_text()
+    public void Every_culture_has_every_text()
     {
         var resources = new ResourceManager("CustomerDashboard.Shared.Shared.SharedTranslation", typeof(SharedTranslation).Assembly);
         var keys = resources.GetResourceSet(CultureInfo.InvariantCulture, true, false)!.Cast<System.Collections.DictionaryEntry>().Select(x => x.Key).ToList();
@@ -296,7 +296,7 @@ public class JobTests
     [Theory]
     [InlineData("support@talmevia.com", true)]
     [InlineData("lab@dental-lab.example", false)]
-    public async Task Job13_version_shows_the_long_version_after_ten_clicks_and_debug_to_internal_users(string email, bool debug)
+    public async Task Version_shows_the_long_version_after_ten_clicks_and_debug_to_internal_users(string email, bool debug)
     {
         await using var app = await TestApp.StartAsync();
         Assert.Matches(@"^v\d+\.\d+$", app.Context.Render<SoftwareVersion>().Find("span").TextContent);
@@ -314,7 +314,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job14_toast_shows_and_closes_on_click()
+    public async Task Toast_shows_and_closes_on_click()
     {
         await using var app = await TestApp.StartAsync();
         var toast = app.Context.Render<Toast>();
@@ -326,7 +326,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job15_any_other_address_shows_Error404()
+    public async Task Any_other_address_shows_Error404()
     {
         await using var app = await TestApp.StartAsync();
         app.Get<NavigationManager>().NavigateTo("/debug");
@@ -335,7 +335,7 @@ public class JobTests
     }
 
     [Fact]
-    public async Task Job16_telemetry_starts_once_the_user_is_known_and_reaches_the_ingestion()
+    public async Task Telemetry_starts_once_the_user_is_known_and_reaches_the_ingestion()
     {
         await using var app = await TestApp.StartAsync();
         var insights = app.Get<IAppInsightsService>();
